@@ -11,12 +11,8 @@ namespace BGMPlayer.Properties
 
         private static byte[] Read(string name)
         {
-            using (Stream s = typeof(Resources).Assembly.GetManifestResourceStream(name))
-            using (MemoryStream m = new MemoryStream())
-            {
-                s.CopyTo(m);
-                return m.ToArray();
-            }
+            Stream s = typeof(Resources).Assembly.GetManifestResourceStream(name);
+            return new BinaryReader(s).ReadBytes((int)s.Length);
         }
     }
 }
