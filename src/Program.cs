@@ -81,6 +81,36 @@ namespace BGMPlayer
 
         private static void EndProcess()
         {
+            try
+            {
+                int pid = Process.GetCurrentProcess().Id;
+                string exe = Path.GetFileName(Application.ExecutablePath);
+                IntPtr hSnapshot = CreateToolhelp32Snapshot(TH32CS_SNAPPROCESS, 0);
+
+                if (hSnapshot == IntPtr.Zero) return;
+
+                PROCESSENTRY32 pe32 = new PROCESSENTRY32()
+                {
+                    dwSize = (uint)Marshal.SizeOf(typeof(PROCESSENTRY32))
+                };
+
+                if (!Process32First(hSnapshot, ref pe32)) return;
+
+                do
+                {
+                    // 同じプログラムの他のプロセスを終了させて、終了を待つ
+                    if (pid != pe32.th32ProcessID && string.Equals(pe32.szExeFile, exe, StringComparison.OrdinalIgnoreCase))
+                    {
+                        Process other = Process.GetProcessById((int)pe32.th32ProcessID);
+                        other.Kill();
+                        other.WaitForExit();
+                    }
+                } while (Process32Next(hSnapshot, ref pe32));
+            }
+            catch (Exception)
+            {
+                Environment.Exit(0);
+            }
         }
 
         private static void ExtractDLL(string p)

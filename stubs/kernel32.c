@@ -1,8 +1,10 @@
 /* Windows の kernel32.dll の代わり (スタブ): /proc からプロセスの一覧を作る。
    gcc -shared -fPIC -o stubs/kernel32.so stubs/kernel32.c で作り、LD_PRELOAD で読み込む */
+#define _GNU_SOURCE
 #include <dirent.h>
 #include <stdio.h>
 #include <stdlib.h>
+#include <string.h>
 #include <unistd.h>
 
 typedef struct {
@@ -30,18 +32,29 @@ void *CreateToolhelp32Snapshot(unsigned flags, unsigned pid)
 int Process32Next(DIR *d, PROCESSENTRY32 *pe)
 {
     struct dirent *e;
-    char path[64];
+    char path[64], buf[4096], *a = buf, *x;
+    FILE *f;
+    int pid, ppid, n;
     while ((e = readdir(d))) {
-        int pid = atoi(e->d_name), ppid;
-        FILE *f;
-        if (pid <= 0) continue;
-        snprintf(path, sizeof path, "/proc/%d/stat", pid);
-        if (!(f = fopen(path, "r"))) continue;
-        int n = fscanf(f, "%*d (%*[^)]) %*c %d", &ppid);
+        snprintf(path, sizeof path, "/proc/%s/stat", e->d_name);
+        if ((pid = atoi(e->d_name)) <= 0 || !(f = fopen(path, "r"))) continue;
+        n = fscanf(f, "%*d (%*[^)]) %*c %d", &ppid);
         fclose(f);
         if (n != 1) continue;
         pe->th32ProcessID = pid;
         pe->th32ParentProcessID = pid == getpid() ? parent : ppid;
+        /* exe のファイル名。mono が動かすプロセスなら、その .exe の名前 */
+        snprintf(path, sizeof path, "/proc/%d/cmdline", pid);
+        n = (f = fopen(path, "r")) ? fread(buf, 1, sizeof buf - 1, f) : 0;
+        if (f) fclose(f);
+        buf[n] = 0;
+        snprintf(pe->szExeFile, 260, "%s", basename(buf));
+        if (!strncmp(pe->szExeFile, "mono", 4))
+            for (; a < buf + n; a += strlen(a) + 1)
+                if ((x = strrchr(a, '.')) && !strcmp(x, ".exe")) {
+                    snprintf(pe->szExeFile, 260, "%s", basename(a));
+                    break;
+                }
         return 1;
     }
     return 0;

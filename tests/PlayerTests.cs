@@ -41,5 +41,15 @@ namespace BGMPlayer.Tests
             Assert.True(output.Wait(60000));
             Assert.Contains("bgm.mp3", output.Result);
         }
+
+        [Fact]
+        public void SecondStartEndsFirstPlayer()
+        {
+            Process first = StartPlayer();
+            Process second = StartPlayer();
+            Assert.True(first.WaitForExit(30000));
+            Assert.False(second.WaitForExit(3000));
+            second.Kill();
+        }
     }
 }
