@@ -26,7 +26,7 @@ namespace libZPlay
             }
 
             // ID3 タグか MPEG フレームの同期があれば MP3
-            if ((h[0] == 'I' && h[1] == 'D' && h[2] == '3') || (h[0] == 0xFF && (h[1] & 0xE0) == 0xE0)) file = fileName;
+            file = (h[0] == 'I' && h[1] == 'D' && h[2] == '3') || (h[0] == 0xFF && (h[1] & 0xE0) == 0xE0) ? fileName : null;
             return file != null;
         }
 
